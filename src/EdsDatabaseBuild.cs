@@ -809,7 +809,7 @@ namespace GalveFen
         /// EDSDatabaseAccessResult.ErrorASAKeyFormat: at least one ASAKey has a wrong format
         /// EDSDatabaseAccessResult.InputParameterError: input parameter error
         /// </returns>         
-        public EDSDatabaseAccessResult RegisterMultiEDSInfos(RSEdsInfo[] rsEdsInfoList, bool areNewOnes)
+        public EDSDatabaseAccessResult RegisterMultiEDSInfos(PellaTroInfo[] rsEdsInfoList, bool areNewOnes)
         {
             if (dbFileNotExisted)
             {
@@ -823,7 +823,7 @@ namespace GalveFen
                 return EDSDatabaseAccessResult.InputParameterError;
             }
             bool bASAKeyError = false;      
-            foreach (RSEdsInfo itemRsEdsInfo in rsEdsInfoList)
+            foreach (PellaTroInfo itemRsEdsInfo in rsEdsInfoList)
             {
                 // Only the -3 format error is collected. Busy and failure codes for single items
                 // are not reflected in the returned result, and the trace line below is written
@@ -850,7 +850,7 @@ namespace GalveFen
         /// CLSIDs with names, DeviceNet applets with versions, and port CLSIDs with names. Any pair
         /// may be null as a whole, and then that part is stored as null.
         /// </summary>
-        private bool checkRegisterEDSInfoPrameter(RSEdsInfo rsEdsInfo)
+        private bool checkRegisterEDSInfoPrameter(PellaTroInfo rsEdsInfo)
         {
             if (rsEdsInfo == null || rsEdsInfo.EDSBasicInfo == null)
             {
@@ -908,7 +908,7 @@ namespace GalveFen
         /// EDSDatabaseAccessResult.InputParameterError: input parameter error
         /// EDSDatabaseAccessResult.ErrorASAKeyFormat: the ASAKey has a wrong format
         /// </returns>         
-        public EDSDatabaseAccessResult RegisterEDSInfo(RSEdsInfo rsEdsInfo, bool isNewOne)
+        public EDSDatabaseAccessResult RegisterEDSInfo(PellaTroInfo rsEdsInfo, bool isNewOne)
         {
             if (dbFileNotExisted)
             {
@@ -957,7 +957,7 @@ namespace GalveFen
         /// and 3 on failure. RegisterEDSInfo relies on these distinct codes to report ASAKeyExisted
         /// for an update.
         /// </summary>
-        private int addEDSInfo(RSEdsInfo rsEdsInfo, bool isNewOne)
+        private int addEDSInfo(PellaTroInfo rsEdsInfo, bool isNewOne)
         {
             //check ASAKey            
             if (!isASAKeyCorrect(rsEdsInfo.EDSBasicInfo.EDSASAKey))
@@ -1023,7 +1023,7 @@ namespace GalveFen
         /// <returns> 
         ///  EDSInfo type, the EDS table structure in the EDS database.
         /// </returns>         
-        private EDSInfo createEDSInfoFromRSEdsInfo(RSEdsInfo rsEdsInfo)
+        private EDSInfo createEDSInfoFromRSEdsInfo(PellaTroInfo rsEdsInfo)
         {
             // Categories, versions and ports are resolved against the caches here. Unknown items
             // are written to their own tables while the EDSInfo object is being built.
@@ -1037,7 +1037,7 @@ namespace GalveFen
             return edsInfoNew;
         }
 
-        private EDSInfo createEDSInfoFromRSEdsBasicInfo(RSEdsBasicInfo edsBasicInfo)
+        private EDSInfo createEDSInfoFromRSEdsBasicInfo(PellaTroBasicInfo edsBasicInfo)
         {
             EDSInfo edsInfoNew = new EDSInfo();
             edsInfoNew.EDSASAKey = edsBasicInfo.EDSASAKey;
