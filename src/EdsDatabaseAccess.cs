@@ -263,6 +263,7 @@ namespace GalveFen
             }
             else
             {
+                pellaTroInfo.EDSBasicInfo.IsNoIconSpecifiedNull = false;
                 pellaTroInfo.EDSBasicInfo.NoIconSpecified = ceReader.GetInt32(4);
             }
 
@@ -281,6 +282,7 @@ namespace GalveFen
             }
             else
             {
+                pellaTroInfo.EDSBasicInfo.IsFileVersionNull = false;
                 pellaTroInfo.EDSBasicInfo.FileVersion = ceReader.GetInt32(6);
             }
 
@@ -326,6 +328,7 @@ namespace GalveFen
             }
             else
             {
+                pellaTroInfo.EDSBasicInfo.IsMajorVersionNull = false;
                 pellaTroInfo.EDSBasicInfo.MajorVersion = ceReader.GetInt32(11);
             }
 
@@ -335,6 +338,7 @@ namespace GalveFen
             }
             else
             {
+                pellaTroInfo.EDSBasicInfo.IsMinorVersionNull = false;
                 pellaTroInfo.EDSBasicInfo.MinorVersion = ceReader.GetInt32(12);
             }
 
@@ -344,6 +348,7 @@ namespace GalveFen
             }
             else
             {
+                pellaTroInfo.EDSBasicInfo.IsUseThisMinorVersionNull = false;
                 pellaTroInfo.EDSBasicInfo.UseThisMinorVersion = ceReader.GetInt32(13);
             }
 
@@ -353,6 +358,7 @@ namespace GalveFen
             }
             else
             {
+                pellaTroInfo.EDSBasicInfo.IsAlphaVersionNull = false;
                 pellaTroInfo.EDSBasicInfo.AlphaVersion = ceReader.GetInt32(14);
             }
 
@@ -555,7 +561,7 @@ namespace GalveFen
                     if (intCategoryIndexes[i] >= categoryItems.Count)
                     {
                         Trace.WriteLine(
-                            String.Format("DB data error, ASAKey = \"{0}\", Cateogry Item has less than {0} count.",
+                            String.Format("DB data error, ASAKey = \"{0}\", Cateogry Item has less than {1} count.",
                             edsInfo.EDSBasicInfo.EDSASAKey, intCategoryIndexes[i]+1));
 
                         return;
@@ -589,7 +595,7 @@ namespace GalveFen
                     if (intDnetVersionIndexes[i] >= dNetVersionItems.Count)
                     {
                         Trace.WriteLine(
-                            String.Format("DB data error, ASAKey = \"{0}\", Device Net Version Item has less than {0} count.",
+                            String.Format("DB data error, ASAKey = \"{0}\", Device Net Version Item has less than {1} count.",
                             edsInfo.EDSBasicInfo.EDSASAKey, intDnetVersionIndexes[i]+1));
                         return;
                     }
@@ -622,7 +628,7 @@ namespace GalveFen
                     if (intPortIndexes[i] >= portItems.Count)
                     {
                         Trace.WriteLine(
-                            String.Format("DB data error, ASAKey = \"{0}\", Port Item has less than {0} count.",
+                            String.Format("DB data error, ASAKey = \"{0}\", Port Item has less than {1} count.",
                             edsInfo.EDSBasicInfo.EDSASAKey, intPortIndexes[i]+1));
                         return;
                     }

@@ -393,7 +393,7 @@ namespace GalveFen
                 }
                 catch (Exception e)
                 {
-                    Trace.WriteLine(string.Format("Exception - write CategoryItem, Version:\"{0}\", Applet:\"{1}\" - \"{2}\" - {3}", newItem.Version, newItem.Applet, e.Message,
+                    Trace.WriteLine(string.Format("Exception - write DNetVersionItem, Version:\"{0}\", Applet:\"{1}\" - \"{2}\" - {3}", newItem.Version, newItem.Applet, e.Message,
                                                   DateTime.Now.ToString()));
                     return -1;
                 }
@@ -1054,7 +1054,14 @@ namespace GalveFen
             }
             edsInfoNew.DefaultIcon = edsBasicInfo.DefaultIcon;
             edsInfoNew.DNetApplet = edsBasicInfo.DNetApplet;
-            edsInfoNew.FileVersion = edsBasicInfo.FileVersion;
+            if (edsBasicInfo.IsFileVersionNull)
+            {
+                edsInfoNew.FileVersion = null;
+            }
+            else
+            {
+                edsInfoNew.FileVersion = edsBasicInfo.FileVersion;
+            }
             if (edsBasicInfo.IsMajorVersionNull)
             {
                 edsInfoNew.MajorVersion = null;

@@ -122,6 +122,26 @@ namespace GalveFen.Tests
             }
         }
 
+        [Fact]
+        public void QueryEDSInfo_ClearsANullFlagOnAReusedEntry()
+        {
+            PellaTroInfo first = Eds(Key1);
+            first.EDSBasicInfo.IsNoIconSpecifiedNull = true;
+            Register(first, Eds(Key2));
+            using (EdsDatabaseAccess access = new EdsDatabaseAccess(DBFile))
+            {
+                PellaTroInfo[] infos;
+                int count = 1;
+                access.QueryEDSInfoBegin();
+                access.QueryEDSInfo(out infos, ref count);
+                Assert.True(infos[0].EDSBasicInfo.IsNoIconSpecifiedNull);
+                access.QueryEDSInfo(out infos, ref count);
+                Assert.False(infos[0].EDSBasicInfo.IsNoIconSpecifiedNull);
+                Assert.Equal(1, infos[0].EDSBasicInfo.NoIconSpecified);
+                access.QueryEDSInfoEnd();
+            }
+        }
+
         // Job 15
         [Fact]
         public void IsASAKeyExist_TellsAKnownKeyFromAnUnknownOne()

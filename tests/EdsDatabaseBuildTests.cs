@@ -150,6 +150,15 @@ namespace GalveFen.Tests
             }
         }
 
+        [Fact]
+        public void RegisterEDSInfo_StoresAFileVersionFlaggedNullAsNull()
+        {
+            PellaTroInfo info = Eds(Key1);
+            info.EDSBasicInfo.IsFileVersionNull = true;
+            Register(info);
+            Assert.True(read(Key1).EDSBasicInfo.IsFileVersionNull);
+        }
+
         // Job 3
         [Fact]
         public void RegisterMultiEDSInfos_StoresEachAndReportsABadKey()
