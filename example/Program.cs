@@ -1,6 +1,5 @@
 using System;
 using System.Data.SqlServerCe;
-using System.Diagnostics;
 using System.IO;
 
 namespace GalveFen.Example
@@ -86,9 +85,9 @@ namespace GalveFen.Example
             string schema = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "EDSDatabase.sql"));
             foreach (string statement in schema.Split(';'))
             {
-                if (statement.Trim() != "" && !dbAccess.CreateTalbe(statement))
+                if (statement.Trim() != "")
                 {
-                    Trace.WriteLine(String.Format("Schema statement failed: {0}", statement));
+                    dbAccess.CreateTalbe(statement);
                 }
             }
             dbAccess.CommitTransaction();
