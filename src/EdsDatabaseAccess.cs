@@ -80,7 +80,18 @@ namespace GalveFen
         {
             int result = 0;
 
-            result = InitDBConnection(dbFile);
+            // A file that is locked or corrupt fails in Open. That counts as a failed attempt, so
+            // the caller gets DataError and a later call tries again.
+            try
+            {
+                result = InitDBConnection(dbFile);
+            }
+            catch (SqlCeException sqlEx)
+            {
+                Trace.WriteLine(
+                    String.Format("Exception - open database file \"{0}\" - \"{1}\" - {2}",
+                    dbFile, sqlEx.Message, DateTime.Now));
+            }
             if (result == 1)
             {
                 initSuccess = true;   // Connection database successfully.
@@ -93,6 +104,9 @@ namespace GalveFen
 
         private int InitDBConnection(String dbFile)
         {
+            // A retry closes the connection and command of the failed attempt first.
+            if (edsDBConnection != null) edsDBConnection.Close();
+            if (sqlCommand != null) sqlCommand.Dispose();
             edsDBConnection = new SqlCeConnection(DBAccess.ccs(dbFile));
             sqlCommand = edsDBConnection.CreateCommand();
             // This is cleared before Open. Once a file path has been accepted, later failures
@@ -704,12 +718,12 @@ namespace GalveFen
 
         /// <summary>
         /// Splits comma-separated integers, so "0,3,5" gives {0, 3, 5}. A null or empty string
-        /// returns null. A piece that is not a number, such as the empty piece in "1,,2", throws a
-        /// FormatException, which the retry wrappers report as -1.
+        /// returns an empty array. A piece that is not a number, such as the empty piece in "1,,2",
+        /// throws a FormatException, which the retry wrappers report as -1.
         /// </summary>
         private int[] parseStringToIntArray(String str)
         {
-            if( str == null || str == "") return null;
+            if( str == null || str == "") return new int[0];
 
             String[] strArray = str.Split(new char[] { ',' });
             int[] intArray = new int[strArray.Length];

@@ -786,11 +786,18 @@ namespace GalveFen
 
             DBFile = dbFile;
             dbFileNotExisted = false;
+            // A second SetDBFile closes the DBAccess of the first, discarding its uncommitted
+            // changes.
+            if (dbAccess != null)
+            {
+                dbAccess.Dispose();
+            }
             dbAccess = new DBAccess(dbFile, "");
-            // The flag is already false at this point. A DatabaseBusy result here still lets later
-            // calls run, with some caches possibly null.
+            // A DatabaseBusy result sets the flag back to true, so later calls are refused until a
+            // SetDBFile has loaded every cache.
             if (!loadTables())
             {
+                dbFileNotExisted = true;
                 return EDSDatabaseAccessResult.DatabaseBusy;
             }
             return EDSDatabaseAccessResult.Success;

@@ -39,6 +39,13 @@ namespace GalveFen.Tests
             {
                 Assert.Equal(EDSDatabaseAccessResult.DBFileNotExisted, access.IsASAKeyExist(Key1, out isExist));
             }
+            File.SetAttributes(DBFile, FileAttributes.ReadOnly);
+            using (EdsDatabaseAccess access = new EdsDatabaseAccess(DBFile))
+            {
+                Assert.Equal(EDSDatabaseAccessResult.DataError, access.IsASAKeyExist(Key1, out isExist));
+                File.SetAttributes(DBFile, FileAttributes.Normal);
+                Assert.Equal(EDSDatabaseAccessResult.Success, access.IsASAKeyExist(Key1, out isExist));
+            }
         }
 
         // Job 13
@@ -55,9 +62,15 @@ namespace GalveFen.Tests
             info.PortNames = new string[] { "Ethernet" };
             info.PortCLSIDs = new string[] { "{P1}" };
             Register(info);
+            DBAccess dbAccess = new DBAccess(DBFile);
+            dbAccess.WriteEDSInfo(new EDSInfo { EDSASAKey = Key3, ImplementedCategories = "", DNetVersions = "", Ports = "" });
+            dbAccess.CommitTransaction();
+            dbAccess.Dispose();
             using (EdsDatabaseAccess access = new EdsDatabaseAccess(DBFile))
             {
                 PellaTroInfo back;
+                Assert.Equal(EDSDatabaseAccessResult.Success, access.GetEDSInfo(Key3, out back));
+                Assert.Empty(back.PortNames);
                 Assert.Equal(EDSDatabaseAccessResult.NotHaveThisASAKey, access.GetEDSInfo(Key2, out back));
                 Assert.Equal(EDSDatabaseAccessResult.Success, access.GetEDSInfo(Key1, out back));
                 Assert.Equal("Adapter", back.EDSBasicInfo.ProductName);

@@ -32,6 +32,18 @@ namespace GalveFen.Tests
                 Assert.Equal(EDSDatabaseAccessResult.Success, build.SetDBFile(DBFile));
                 Assert.Equal(EDSDatabaseAccessResult.Success, build.AddVendorName(1, "Fenlevio"));
             }
+            DBAccess dbAccess = new DBAccess(DBFile);
+            dbAccess.AlterTable("PortItem", "DROP TABLE [PortItem]");
+            dbAccess.CommitTransaction();
+            dbAccess.Dispose();
+            using (EdsDatabaseBuild build = new EdsDatabaseBuild())
+            {
+                PellaTroInfo info = Eds(Key1);
+                info.PortNames = new string[] { "Ethernet" };
+                info.PortCLSIDs = new string[] { "{P1}" };
+                Assert.Equal(EDSDatabaseAccessResult.DatabaseBusy, build.SetDBFile(DBFile));
+                Assert.Equal(EDSDatabaseAccessResult.DBFileNotExisted, build.RegisterEDSInfo(info, true));
+            }
         }
 
         // Job 2
