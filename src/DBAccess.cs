@@ -637,10 +637,9 @@ namespace GalveFen
             VendorID vendorID = null;
             if (reader.Read())
             {
-                // IsPredefined is stored as a byte, and any non-zero value reads as true.
-                // VendorName is read without a null check here, unlike in GetAllVendorIDs, so a
-                // null name throws.
-                vendorID = new VendorID() { ID = id, VendorName = reader.GetString(0), IsPredefined = (reader.GetByte(1) == 0) ? false : true };
+                // IsPredefined is stored as a byte, and any non-zero value reads as true. A null
+                // VendorName stays null, as in GetAllVendorIDs.
+                vendorID = new VendorID() { ID = id, VendorName = reader.IsDBNull(0) ? null : reader.GetString(0), IsPredefined = (reader.GetByte(1) == 0) ? false : true };
             }
             reader.Close();
 
@@ -670,7 +669,7 @@ namespace GalveFen
         }
 
         /// <summary>
-        /// Returns null both for a missing file and for an unknown ID.
+        /// Returns null for a missing file, for an unknown ID and for a null name.
         /// </summary>
         public string GetVendorName(int id)
         {
@@ -680,7 +679,7 @@ namespace GalveFen
             sqlCommand.CommandText = "Select VendorName from [VendorID] Where ID=" + id.ToString();
             SqlCeDataReader reader = sqlCommand.ExecuteReader();
             string vendorName = null;
-            if (reader.Read())
+            if (reader.Read() && !reader.IsDBNull(0))
             {
                 vendorName = reader.GetString(0);
             }
@@ -1684,8 +1683,10 @@ namespace GalveFen
         {
             try
             {
-                SqlCeEngine engine = new SqlCeEngine(ccs(fileLocation));
-                engine.Shrink();
+                using (SqlCeEngine engine = new SqlCeEngine(ccs(fileLocation)))
+                {
+                    engine.Shrink();
+                }
             }
             catch (Exception e)
             {
@@ -1735,10 +1736,13 @@ namespace GalveFen
 
         /// <summary>
         /// Reopens the connection only if it is not open, and always replaces the command, so any
-        /// CommandText set on the old command is gone.
+        /// CommandText set on the old command is gone. The old transaction is disposed first, which
+        /// rolls back what the failed commit did not keep.
         /// </summary>
         void refreshSqlConnection()
         {
+            sqlTransaction.Dispose();
+            sqlCommand.Dispose();
             if (sqlConnection.State != ConnectionState.Open)
             {
                 sqlConnection.Open();

@@ -704,11 +704,18 @@ namespace GalveFen
             SqlCeDataReader ceReader = sqlCommand.ExecuteReader();
 
             PellaTroInfo pellaTroInfo = null;
-            while (ceReader.Read())
+            try
             {
-                pellaTroInfo = createPellaTroInfoFromSqlCeDataReader(ceReader);
+                while (ceReader.Read())
+                {
+                    pellaTroInfo = createPellaTroInfoFromSqlCeDataReader(ceReader);
+                }
             }
-            ceReader.Close();
+            finally
+            {
+                // Closed when a row fails too, so a retry does not leave this reader open.
+                ceReader.Close();
+            }
             // Parameters are cleared after use so later text-only commands on the shared
             // sqlCommand carry no stale @asaKey.
             sqlCommand.Parameters.Clear();
@@ -794,11 +801,12 @@ namespace GalveFen
 
         /// <summary>
         /// Opens the enumeration reader on the shared command and keeps it in dbReader until
-        /// QueryEDSInfoEnd. The reusable list is created only once and survives across
-        /// enumerations.
+        /// QueryEDSInfoEnd. A reader left open by an earlier Begin is closed first. The reusable
+        /// list is created only once and survives across enumerations.
         /// </summary>
         private void _queryEDSInfoBegin()
         {
+            if (dbReader != null) dbReader.Close();
             sqlCommand.CommandText = @"SELECT * FROM [EDSInfo]";
             dbReader = sqlCommand.ExecuteReader();
 

@@ -823,8 +823,8 @@ namespace GalveFen
                 return EDSDatabaseAccessResult.DBFileNotExisted;
             }
             EDSDatabaseAccessResult result = EDSDatabaseAccessResult.Success;
-            // Elements themselves are not checked here: a null element or a null EDSBasicInfo
-            // throws when the ASAKey is read.
+            // Each element gets RegisterEDSInfo's parameter check. One that fails is skipped, and
+            // the result is InputParameterError unless a key format error was also found.
             if(rsEdsInfoList == null)
             {
                 return EDSDatabaseAccessResult.InputParameterError;
@@ -832,6 +832,11 @@ namespace GalveFen
             bool bASAKeyError = false;      
             foreach (PellaTroInfo itemRsEdsInfo in rsEdsInfoList)
             {
+                if (!checkRegisterEDSInfoPrameter(itemRsEdsInfo))
+                {
+                    result = EDSDatabaseAccessResult.InputParameterError;
+                    continue;
+                }
                 // Only the -3 format error is collected. Busy and failure codes for single items
                 // are not reflected in the returned result, and the trace line below is written
                 // whatever the outcome.
@@ -1316,12 +1321,17 @@ namespace GalveFen
                 return EDSDatabaseAccessResult.ErrorASAKeyFormat;
             }
             //check if the item is existed in database
-            if (!dbAccess.IsASAKeyExist(strASAKey))
+            int result = isASAKeyExist(strASAKey);
+            if (result == 0)
             {
                 return EDSDatabaseAccessResult.NotHaveThisASAKey;
             }
-            // A 0 result (nothing deleted) is not mapped and still ends in Success.
-            int result = deleteEDSInfo(strASAKey);
+            // A failed check keeps its -1 or -2 for the mapping below. A 0 result of the delete
+            // (nothing deleted) is not mapped and still ends in Success.
+            if (result == 1)
+            {
+                result = deleteEDSInfo(strASAKey);
+            }
             if (result == -2)
             {
                 return EDSDatabaseAccessResult.DatabaseBusy;

@@ -6,7 +6,7 @@ using Mono.Data.Sqlite;
 
 namespace System.Data.SqlServerCe
 {
-    public class SqlCeEngine
+    public class SqlCeEngine : IDisposable
     {
         private readonly string connectionString;
 
@@ -45,6 +45,13 @@ namespace System.Data.SqlServerCe
             {
                 connection.Close();
             }
+        }
+
+        /// <summary>
+        /// Each call opens and closes its own connection, so nothing is left to release.
+        /// </summary>
+        public void Dispose()
+        {
         }
     }
 }
