@@ -245,7 +245,7 @@ namespace GalveFen
                 int? fileVersion = null;
                 int? majorVersion = null;
                 int? minorVersion = null;
-                int? uDVersion = null;
+                int? useThisMinorVersion = null;
                 int? alphaVersion = null;
 
                 // GetInt32 throws on DBNull, so each nullable integer is checked first and left
@@ -259,7 +259,7 @@ namespace GalveFen
                 if (!reader.IsDBNull(12))
                     minorVersion = reader.GetInt32(12);
                 if (!reader.IsDBNull(13))
-                    uDVersion = reader.GetInt32(13);
+                    useThisMinorVersion = reader.GetInt32(13);
                 if (!reader.IsDBNull(14))
                     alphaVersion = reader.GetInt32(14);
 
@@ -279,7 +279,7 @@ namespace GalveFen
                     TopologyCatalog = reader.IsDBNull(10) ? null : reader.GetString(10),
                     MajorVersion = majorVersion,
                     MinorVersion = minorVersion,
-                    UseThisMinorVersion = uDVersion,
+                    UseThisMinorVersion = useThisMinorVersion,
                     AlphaVersion = alphaVersion,
                     Slots = reader.IsDBNull(15) ? null : reader.GetString(15),
                     ImplementedCategories = reader.IsDBNull(16) ? null : reader.GetString(16),
@@ -309,7 +309,7 @@ namespace GalveFen
                 int? fileVersion = null;
                 int? majorVersion = null;
                 int? minorVersion = null;
-                int? uDVersion = null;
+                int? useThisMinorVersion = null;
                 int? alphaVersion = null;
 
                 if (!reader.IsDBNull(4))
@@ -321,7 +321,7 @@ namespace GalveFen
                 if (!reader.IsDBNull(12))
                     minorVersion = reader.GetInt32(12);
                 if (!reader.IsDBNull(13))
-                    uDVersion = reader.GetInt32(13);
+                    useThisMinorVersion = reader.GetInt32(13);
                 if (!reader.IsDBNull(14))
                     alphaVersion = reader.GetInt32(14);
 
@@ -340,7 +340,7 @@ namespace GalveFen
                     TopologyCatalog = reader.IsDBNull(10) ? null : reader.GetString(10),
                     MajorVersion = majorVersion,
                     MinorVersion = minorVersion,
-                    UseThisMinorVersion = uDVersion,
+                    UseThisMinorVersion = useThisMinorVersion,
                     AlphaVersion = alphaVersion,
                     Slots = reader.IsDBNull(15) ? null : reader.GetString(15),
                     ImplementedCategories = reader.IsDBNull(16) ? null : reader.GetString(16),
@@ -435,17 +435,17 @@ namespace GalveFen
             sqlCommand.CommandText = String.Format("Select {0} From [EDSInfo]", fieldName);
 
             SqlCeDataReader reader = sqlCommand.ExecuteReader();
-            List<string> vendorNames = new List<string>();
+            List<string> fieldValues = new List<string>();
             while (reader.Read())
             {
                 if (reader.IsDBNull(0))
-                    vendorNames.Add(null);
+                    fieldValues.Add(null);
                 else
-                    vendorNames.Add(reader.GetString(0));
+                    fieldValues.Add(reader.GetString(0));
             }
             reader.Close();
 
-            return vendorNames;
+            return fieldValues;
         }
 
         public List<ExternalID> GetAllExternalIDs()
@@ -465,18 +465,18 @@ namespace GalveFen
                 return null;
 
             SqlCeDataReader reader = sqlCommand.ExecuteReader();
-            List<ExternalID> edsInfos = new List<ExternalID>();
+            List<ExternalID> externalIDs = new List<ExternalID>();
             while (reader.Read())
             {
                 int duplicateExtSupported = 0;
                 // Equivalent to Count >= 4 above. The column is read as a byte, so it must be a
                 // tinyint column; null or absent reads as 0.
                 if(columns.Count > 3)
-                    duplicateExtSupported = (reader.IsDBNull(2)) ? 0 : (int)reader.GetByte(2);
+                    duplicateExtSupported = (reader.IsDBNull(2)) ? 0 : reader.GetByte(2);
 
                 // Every item carries exactly one extended field, so callers see the same shape
                 // whichever schema was read.
-                edsInfos.Add(new ExternalID()
+                externalIDs.Add(new ExternalID()
                 {
                     Name = reader.IsDBNull(0) ? null : reader.GetString(0),
                     Data = reader.IsDBNull(1) ? null : reader.GetString(1),
@@ -486,7 +486,7 @@ namespace GalveFen
             }
             reader.Close();
 
-            return edsInfos;
+            return externalIDs;
         }
 
         public List<ClassMapping> GetAllClassMappings()
@@ -497,10 +497,10 @@ namespace GalveFen
             sqlCommand.CommandText = "Select Name,Data From [ClassMapping]";
 
             SqlCeDataReader reader = sqlCommand.ExecuteReader();
-            List<ClassMapping> edsInfos = new List<ClassMapping>();
+            List<ClassMapping> classMappings = new List<ClassMapping>();
             while (reader.Read())
             {
-                edsInfos.Add(new ClassMapping()
+                classMappings.Add(new ClassMapping()
                 {
                     Name = reader.IsDBNull(0) ? null : reader.GetString(0),
                     Data = reader.IsDBNull(1) ? null : reader.GetString(1)
@@ -508,7 +508,7 @@ namespace GalveFen
             }
             reader.Close();
 
-            return edsInfos;
+            return classMappings;
         }
 
         public List<LocalizedProductName> GetAllLocalizedProductNames()
@@ -519,10 +519,10 @@ namespace GalveFen
             sqlCommand.CommandText = "Select * From [ProductLocalName]";
 
             SqlCeDataReader reader = sqlCommand.ExecuteReader();
-            List<LocalizedProductName> edsInfos = new List<LocalizedProductName>();
+            List<LocalizedProductName> productNames = new List<LocalizedProductName>();
             while (reader.Read())
             {
-                edsInfos.Add(new LocalizedProductName()
+                productNames.Add(new LocalizedProductName()
                 {
                     ID = reader.GetInt32(0),
                     EDSASAKey = reader.IsDBNull(1) ? null : reader.GetString(1),
@@ -532,7 +532,7 @@ namespace GalveFen
             }
             reader.Close();
 
-            return edsInfos;
+            return productNames;
         }
 
         /// <summary>
@@ -688,24 +688,24 @@ namespace GalveFen
             return vendorName;
         }
 
-        public List<GalveFen.ProductType> GetAllProductTypes()
+        public List<ProductType> GetAllProductTypes()
         {
             if (isDBFileExist == false)
                 return null;
 
             sqlCommand.CommandText = "Select * From [ProductType]";
             SqlCeDataReader reader = sqlCommand.ExecuteReader();
-            List<GalveFen.ProductType> productTypes = new List<GalveFen.ProductType>();
+            List<ProductType> productTypes = new List<ProductType>();
             while (reader.Read())
             {
-                int? vedorID = null;
+                int? vendorID = null;
                 if (!reader.IsDBNull(1))
-                    vedorID = reader.GetInt32(1);
+                    vendorID = reader.GetInt32(1);
 
-                productTypes.Add(new GalveFen.ProductType()
+                productTypes.Add(new ProductType()
                 {
                     ID = reader.GetInt32(0),
-                    VendorID = vedorID,
+                    VendorID = vendorID,
                     ProdType = reader.GetInt32(2),
                     ProdTypeStr = reader.IsDBNull(3) ? null : reader.GetString(3),
                     IsPredefined = (reader.GetByte(4) == 0) ? false : true
@@ -720,17 +720,17 @@ namespace GalveFen
         /// Public product types are the rows with no vendor. ID and VendorID are not selected, so
         /// they keep their default values in the result.
         /// </summary>
-        public List<GalveFen.ProductType> GetAllPublicProductTypes()
+        public List<ProductType> GetAllPublicProductTypes()
         {
             if (isDBFileExist == false)
                 return null;
 
             sqlCommand.CommandText = "Select ProdType,ProdTypeStr,IsPredefined From [ProductType] Where VendorID is null";
             SqlCeDataReader reader = sqlCommand.ExecuteReader();
-            List<GalveFen.ProductType> productTypes = new List<GalveFen.ProductType>();
+            List<ProductType> productTypes = new List<ProductType>();
             while (reader.Read())
             {
-                productTypes.Add(new GalveFen.ProductType()
+                productTypes.Add(new ProductType()
                 {
                     ProdType = reader.GetInt32(0),
                     ProdTypeStr = reader.IsDBNull(1) ? null : reader.GetString(1),
@@ -745,17 +745,17 @@ namespace GalveFen
         /// <summary>
         /// The Where clause guarantees that GetInt32(0) never sees DBNull.
         /// </summary>
-        public List<GalveFen.ProductType> GetAllVendorSpecificProductTypes()
+        public List<ProductType> GetAllVendorSpecificProductTypes()
         {
             if (isDBFileExist == false)
                 return null;
 
             sqlCommand.CommandText = "Select VendorID,ProdType,ProdTypeStr,IsPredefined From [ProductType] Where VendorID is not null";
             SqlCeDataReader reader = sqlCommand.ExecuteReader();
-            List<GalveFen.ProductType> productTypes = new List<GalveFen.ProductType>();
+            List<ProductType> productTypes = new List<ProductType>();
             while (reader.Read())
             {
-                productTypes.Add(new GalveFen.ProductType()
+                productTypes.Add(new ProductType()
                 {
                     VendorID = reader.GetInt32(0),
                     ProdType = reader.GetInt32(1),
@@ -773,7 +773,7 @@ namespace GalveFen
         /// For example, vendorID 5 and productType 12 give "Where VendorID =5 And ProdType=12".
         /// With no vendor the clause is "Where VendorID is null And ProdType=12".
         /// </summary>
-        public GalveFen.ProductType GetProductType(int? vendorID, int productType)
+        public ProductType GetProductType(int? vendorID, int productType)
         {
             if (isDBFileExist == false)
                 return null;
@@ -787,11 +787,11 @@ namespace GalveFen
                 productType.ToString()));
             sqlCommand.CommandText = sb.ToString();
 
-            GalveFen.ProductType prodType = null;
+            ProductType prodType = null;
             SqlCeDataReader reader = sqlCommand.ExecuteReader();
             if (reader.Read())
             {
-                prodType = new GalveFen.ProductType()
+                prodType = new ProductType()
                 {
                     VendorID = vendorID,
                     ProdType = productType,
@@ -964,26 +964,26 @@ namespace GalveFen
                 return false;
 
             StringBuilder sb = new StringBuilder(64);
-            StringBuilder sb2 = new StringBuilder(64);
+            StringBuilder sbValues = new StringBuilder(64);
 
             sb.Append("Insert Into [ExternalID] (Name, Data");
-            sb2.Append(String.Format("'{0}','{1}'", escapeSql(externalID.Name), escapeSql(externalID.Data)));
+            sbValues.Append(String.Format("'{0}','{1}'", escapeSql(externalID.Name), escapeSql(externalID.Data)));
 
             if (externalID.ExtendedFields != null)
             {
-                foreach (ExtendedField h in externalID.ExtendedFields)
+                foreach (ExtendedField field in externalID.ExtendedFields)
                 {
-                    sb.Append(String.Format(",{0}", h.Name));
+                    sb.Append(String.Format(",{0}", field.Name));
                     // Field names go in unquoted and must be existing columns. Only String values
                     // are quoted and escaped; all others are written with ToString, so Value must
                     // be non-null.
-                    sb2.Append(String.Format(",{0}{1}{0}", (h.Type == DBDataType.String) ? "'" : "", (h.Type == DBDataType.String) ? escapeSql(h.Value.ToString()) : h.Value.ToString()));
+                    sbValues.Append(String.Format(",{0}{1}{0}", (field.Type == DBDataType.String) ? "'" : "", (field.Type == DBDataType.String) ? escapeSql(field.Value.ToString()) : field.Value.ToString()));
                 }
             }
             sb.Append(") Values (");
-            sb2.Append(")");
+            sbValues.Append(")");
 
-            sqlCommand.CommandText = sb.ToString() + sb2.ToString();
+            sqlCommand.CommandText = sb.ToString() + sbValues.ToString();
 
             int i = sqlCommand.ExecuteNonQuery();
             if (i != 1)
@@ -1004,14 +1004,14 @@ namespace GalveFen
 
             sqlCommand.CommandText = "Select * From [EDSDBVersion]";
             SqlCeDataReader reader = sqlCommand.ExecuteReader();
-            EDSDBVersion dbVersion2 = null;
+            EDSDBVersion oldVersion = null;
             if (reader.Read())
             {
                 DateTime? dt = null;
                 if (!reader.IsDBNull(1))
                     dt = reader.GetDateTime(1);
 
-                dbVersion2 = new EDSDBVersion()
+                oldVersion = new EDSDBVersion()
                 {
                     Version = reader.GetString(0),
                     Datetime = dt,
@@ -1022,7 +1022,7 @@ namespace GalveFen
 
             StringBuilder sb = new StringBuilder(100);
 
-            if (dbVersion2 == null)
+            if (oldVersion == null)
             {
                 sb.Append("Insert Into [EDSDBVersion] (Version,DateTime,Product) Values (");
                 sb.Append(String.Format("'{0}',", escapeSql(dbVersion.Version)));
@@ -1048,8 +1048,8 @@ namespace GalveFen
                 // The existing row is found by its old Version and Product. A null old Product
                 // needs "is null", because "= null" matches no row. If more than one row matches,
                 // all of them are updated, but the count differs from 1 and the result is false.
-                sb.Append(String.Format("Where Version='{0}' and ", escapeSql(dbVersion2.Version)));
-                sb.Append((dbVersion2.Product == null) ? "Product is null" : String.Format("Product='{0}'", escapeSql(dbVersion2.Product)));
+                sb.Append(String.Format("Where Version='{0}' and ", escapeSql(oldVersion.Version)));
+                sb.Append((oldVersion.Product == null) ? "Product is null" : String.Format("Product='{0}'", escapeSql(oldVersion.Product)));
 
                 sqlCommand.CommandText = sb.ToString();
 
@@ -1095,7 +1095,7 @@ namespace GalveFen
         /// A null VendorID is written as SQL null, which makes the row a public product type as
         /// read by GetAllPublicProductTypes.
         /// </summary>
-        public bool WriteProductType(GalveFen.ProductType productType)
+        public bool WriteProductType(ProductType productType)
         {
             if (isDBFileExist == false)
                 return false;
@@ -1137,7 +1137,7 @@ namespace GalveFen
             if (isDBFileExist == false)
                 return false;
 
-            sqlCommand.CommandText = createUpdateEDSInfoCommandText2(edsInfo);
+            sqlCommand.CommandText = createUpdateEDSInfoCommandText(edsInfo);
 
             int i = sqlCommand.ExecuteNonQuery();
             if (i != 1)
@@ -1150,7 +1150,7 @@ namespace GalveFen
         /// Every column except the key is set, and a null property clears its column to null.
         /// Callers must pass the full record, not just the changed fields.
         /// </summary>
-        string createUpdateEDSInfoCommandText2(EDSInfo edsInfo)
+        string createUpdateEDSInfoCommandText(EDSInfo edsInfo)
         {
             StringBuilder sb = new StringBuilder(256);
             sb.Append("Update [EDSInfo] set ");
@@ -1236,7 +1236,7 @@ namespace GalveFen
                 return true;
         }
 
-        public bool UpdateProductType(GalveFen.ProductType productType)
+        public bool UpdateProductType(ProductType productType)
         {
             if (isDBFileExist == false)
                 return false;
@@ -1308,9 +1308,9 @@ namespace GalveFen
 
             if (externalID.ExtendedFields != null)
             {
-                foreach (ExtendedField h in externalID.ExtendedFields)
+                foreach (ExtendedField field in externalID.ExtendedFields)
                 {
-                    sb.Append(String.Format(",{0}={1}{2}{1} ", h.Name, (h.Type == DBDataType.String) ? "'" : "", (h.Type == DBDataType.String) ? escapeSql(h.Value.ToString()) : h.Value.ToString()));
+                    sb.Append(String.Format(",{0}={1}{2}{1} ", field.Name, (field.Type == DBDataType.String) ? "'" : "", (field.Type == DBDataType.String) ? escapeSql(field.Value.ToString()) : field.Value.ToString()));
                 }
             }
             sb.Append(String.Format("Where Name='{0}'", escapeSql(externalID.Name)));
@@ -1616,17 +1616,17 @@ namespace GalveFen
             if (isDBFileExist == false)
                 return false;
 
-            bool b = false;
+            bool isExist = false;
             sqlCommand.CommandText = String.Format(
                 "SELECT COLUMN_NAME FROM INFORMATION_SCHEMA.COLUMNS Where TABLE_NAME = '{0}' AND COLUMN_NAME='{1}'", escapeSql(tableName), escapeSql(columnName));
             SqlCeDataReader reader = sqlCommand.ExecuteReader();
             if (reader.Read())
             {
-                b = true;
+                isExist = true;
             }
             reader.Close();
 
-            return b;
+            return isExist;
         }
 
         /// <summary>
