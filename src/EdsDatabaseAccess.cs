@@ -126,16 +126,16 @@ namespace GalveFen
         private String getDBFileFromRegistry()
         {
             dbFileNotExisted = true;  // Search dbFile Firstly and assume that dbFile is not existed.
-            RegistryKey myKey = Registry.LocalMachine.OpenSubKey("SOFTWARE");
-            if (myKey == null) return null;
+            RegistryKey softwareKey = Registry.LocalMachine.OpenSubKey("SOFTWARE");
+            if (softwareKey == null) return null;
 
-            RegistryKey myKey1 = myKey.OpenSubKey("Fenlevio Software");
-            if (myKey1 == null) return null;
+            RegistryKey companyKey = softwareKey.OpenSubKey("Fenlevio Software");
+            if (companyKey == null) return null;
 
-            RegistryKey myKey2 = myKey1.OpenSubKey("EDS");
-            if (myKey2 == null) return null;
+            RegistryKey edsKey = companyKey.OpenSubKey("EDS");
+            if (edsKey == null) return null;
 
-            Object dbFileValue = myKey2.GetValue("PELLATRO_DB_FILE");
+            Object dbFileValue = edsKey.GetValue("PELLATRO_DB_FILE");
             if (dbFileValue == null) return null;
 
             return dbFileValue.ToString();
@@ -388,7 +388,7 @@ namespace GalveFen
             // Columns 16–18 hold comma-separated positions into the cached category, DeviceNet
             // version and port lists. They must be resolved after the stable tables are loaded.
             getCategoriesForPellaTroInfo(ceReader, 16, pellaTroInfo);
-            getdNetVersionsForPellaTroInfo(ceReader, 17, pellaTroInfo);
+            getDNetVersionsForPellaTroInfo(ceReader, 17, pellaTroInfo);
             getPortsForPellaTroInfo(ceReader, 18, pellaTroInfo);
 
             return pellaTroInfo;
@@ -541,16 +541,16 @@ namespace GalveFen
             }
 
             getCategoriesForPellaTroInfo(ceReader, 16, pellaTroInfo);
-            getdNetVersionsForPellaTroInfo(ceReader, 17, pellaTroInfo);
+            getDNetVersionsForPellaTroInfo(ceReader, 17, pellaTroInfo);
             getPortsForPellaTroInfo(ceReader, 18, pellaTroInfo);
 
             return pellaTroInfo;
         }
 
-        private void getCategoriesForPellaTroInfo(SqlCeDataReader ceReader, int rederIndex,
+        private void getCategoriesForPellaTroInfo(SqlCeDataReader ceReader, int readerIndex,
                 PellaTroInfo edsInfo)
         {
-            if (ceReader.IsDBNull(rederIndex))
+            if (ceReader.IsDBNull(readerIndex))
             {
                 edsInfo.ImplementedCategoryCLSIDs = null;
                 edsInfo.ImplementedCategoryNames = null;
@@ -560,7 +560,7 @@ namespace GalveFen
             // The stored numbers are positions in categoryItems, not keys. The cached list must
             // come back in the same order the indexes were written. For example, "0,2" takes the
             // first and third cached category.
-            String strCategoryIndexes = ceReader.GetString(rederIndex);
+            String strCategoryIndexes = ceReader.GetString(readerIndex);
             int[] intCategoryIndexes = parseStringToIntArray(strCategoryIndexes);
             if (categoryItems != null)
             {
@@ -587,17 +587,17 @@ namespace GalveFen
             }
         }
 
-        private void getdNetVersionsForPellaTroInfo(SqlCeDataReader ceReader, int rederIndex,
+        private void getDNetVersionsForPellaTroInfo(SqlCeDataReader ceReader, int readerIndex,
                 PellaTroInfo edsInfo)
         {
-            if (ceReader.IsDBNull(rederIndex))
+            if (ceReader.IsDBNull(readerIndex))
             {
                 edsInfo.DeviceNetApplets = null;
                 edsInfo.DeviceNetVersions = null;
                 return;
             }
 
-            String strDnetVersionIndexes = ceReader.GetString(rederIndex);
+            String strDnetVersionIndexes = ceReader.GetString(readerIndex);
             int[] intDnetVersionIndexes= parseStringToIntArray(strDnetVersionIndexes);
             if (dNetVersionItems != null)
             {
@@ -620,17 +620,17 @@ namespace GalveFen
             }
         }
 
-        private void getPortsForPellaTroInfo(SqlCeDataReader ceReader, int rederIndex,
+        private void getPortsForPellaTroInfo(SqlCeDataReader ceReader, int readerIndex,
                 PellaTroInfo edsInfo)
         {
-            if (ceReader.IsDBNull(rederIndex))
+            if (ceReader.IsDBNull(readerIndex))
             {
                 edsInfo.PortCLSIDs = null;
                 edsInfo.PortNames = null;
                 return;
             }
 
-            String strPortIndexes = ceReader.GetString(rederIndex);
+            String strPortIndexes = ceReader.GetString(readerIndex);
             int[] intPortIndexes = parseStringToIntArray(strPortIndexes);
             if (portItems != null)
             {
@@ -751,8 +751,7 @@ namespace GalveFen
         {
             if (reader == null)
             {
-                sqlCommand.CommandText = string.Format(
-                        "SELECT * FROM [EDSInfo]");
+                sqlCommand.CommandText = "SELECT * FROM [EDSInfo]";
                 reader = sqlCommand.ExecuteReader();
             }
 

@@ -547,7 +547,7 @@ namespace GalveFen
         /// Updates the entry when IsLocalizedProductNameExist reports the whole object as present,
         /// and inserts it otherwise. Both steps are repeated on every retry.
         /// </summary>
-        private int writeLocalizedProdcutName(LocalizedProductName newProductName)
+        private int writeLocalizedProductName(LocalizedProductName newProductName)
         {
             bool bSuccess = false;
             const int MAXTRYTIME = 3;
@@ -832,7 +832,7 @@ namespace GalveFen
             bool bASAKeyError = false;      
             foreach (PellaTroInfo itemRsEdsInfo in rsEdsInfoList)
             {
-                if (!checkRegisterEDSInfoPrameter(itemRsEdsInfo))
+                if (!checkRegisterEDSInfoParameter(itemRsEdsInfo))
                 {
                     result = EDSDatabaseAccessResult.InputParameterError;
                     continue;
@@ -862,7 +862,7 @@ namespace GalveFen
         /// CLSIDs with names, DeviceNet applets with versions, and port CLSIDs with names. Any pair
         /// may be null as a whole, and then that part is stored as null.
         /// </summary>
-        private bool checkRegisterEDSInfoPrameter(PellaTroInfo rsEdsInfo)
+        private bool checkRegisterEDSInfoParameter(PellaTroInfo rsEdsInfo)
         {
             if (rsEdsInfo == null || rsEdsInfo.EDSBasicInfo == null)
             {
@@ -926,7 +926,7 @@ namespace GalveFen
             {
                 return EDSDatabaseAccessResult.DBFileNotExisted;
             }
-            if (!checkRegisterEDSInfoPrameter(rsEdsInfo))
+            if (!checkRegisterEDSInfoParameter(rsEdsInfo))
             {
                 return EDSDatabaseAccessResult.InputParameterError;
             }
@@ -1548,7 +1548,7 @@ namespace GalveFen
             // returned Success.
             for (int i = 0; i < strLanguages.Length; i++)
             {                
-                writeLocalizedProdcutName(new LocalizedProductName()
+                writeLocalizedProductName(new LocalizedProductName()
                                               {
                                                   EDSASAKey = strASAKey,
                                                   Language = strLanguages[i],
@@ -1655,19 +1655,19 @@ namespace GalveFen
             // A vendor ID that already exists is left alone when it is predefined or already has
             // this name; both cases return ExistedElement. Only a non-predefined entry with a
             // different name is updated.
-            VendorID venderIDExisted = dbAccess.GetVendorID(vendorID);
+            VendorID vendorIDExisted = dbAccess.GetVendorID(vendorID);
             bool bChanged = false;
             bool bKeepOld = true;
-            if (venderIDExisted == null)
+            if (vendorIDExisted == null)
             {
                 bChanged = dbAccess.WriteVendorID(new VendorID { ID = vendorID, VendorName = vendorName, IsPredefined = false });
                 bKeepOld = false;
             }
             else
             {
-                if (!venderIDExisted.IsPredefined)
+                if (!vendorIDExisted.IsPredefined)
                 {
-                    if (venderIDExisted.VendorName != vendorName)
+                    if (vendorIDExisted.VendorName != vendorName)
                     {
                         bChanged = dbAccess.UpdateVendorID(new VendorID { ID = vendorID, VendorName = vendorName, IsPredefined = false });
                         bKeepOld = false;
@@ -1707,10 +1707,10 @@ namespace GalveFen
                 return EDSDatabaseAccessResult.DBFileNotExisted;
             }
             // A null vendor ID marks the product type as public rather than vendor-specific.
-            ProductType venderIDExisted = dbAccess.GetProductType(null, productType);
+            ProductType productTypeExisted = dbAccess.GetProductType(null, productType);
             bool bChanged = false;
             bool bKeepOld = true;
-            if (venderIDExisted == null)
+            if (productTypeExisted == null)
             {
                 bChanged = dbAccess.WriteProductType(new ProductType { VendorID = null, ProdType = productType, ProdTypeStr = productTypeString, IsPredefined = false });
                 bKeepOld = false;
@@ -1719,7 +1719,7 @@ namespace GalveFen
             {
                 // The same rule applies as for vendors: predefined entries, or entries with the
                 // same text, return ExistedElement without a write.
-                if (!venderIDExisted.IsPredefined && !venderIDExisted.ProdTypeStr.Equals(productTypeString))
+                if (!productTypeExisted.IsPredefined && !productTypeExisted.ProdTypeStr.Equals(productTypeString))
                 {
                     bChanged = dbAccess.UpdateProductType(new ProductType
                                                             {
@@ -1763,17 +1763,17 @@ namespace GalveFen
             }
             // Entries are keyed by the pair of vendor ID and product type, so the same type number
             // can exist separately for each vendor and as a public type.
-            ProductType venderIDExisted = dbAccess.GetProductType(vendorID, productType);
+            ProductType productTypeExisted = dbAccess.GetProductType(vendorID, productType);
             bool bChanged = false;
             bool bKeepOld = true;
-            if (venderIDExisted == null)
+            if (productTypeExisted == null)
             {
                 bChanged = dbAccess.WriteProductType(new ProductType { VendorID = vendorID, ProdType = productType, ProdTypeStr = productTypeString, IsPredefined = false });
                 bKeepOld = false;
             }
             else
             {
-                if (!venderIDExisted.IsPredefined && !venderIDExisted.ProdTypeStr.Equals(productTypeString))
+                if (!productTypeExisted.IsPredefined && !productTypeExisted.ProdTypeStr.Equals(productTypeString))
                 {
                     bChanged = dbAccess.UpdateProductType(new ProductType
                                                               {
