@@ -8,7 +8,6 @@ namespace GalveFen.Tests
 {
     public class DBAccessTests : EdsTestBase
     {
-        // Job 20
         [Fact]
         public void DirectReads_ReturnWhatTheBuilderWrote()
         {
@@ -52,7 +51,6 @@ namespace GalveFen.Tests
             dbAccess.Dispose();
         }
 
-        // Job 21
         [Fact]
         public void Schema_IsLookedUpAndChanged()
         {
@@ -99,7 +97,6 @@ namespace GalveFen.Tests
             }
         }
 
-        // Job 22
         [Fact]
         public void ShrinkDBFile_GivesBackTheSpaceOfDeletedRows()
         {
@@ -121,7 +118,7 @@ namespace GalveFen.Tests
             dbAccess.Dispose();
         }
 
-        // Job 23, which needs MONO_IOMAP=all for the backslash in the path.
+        // Needs MONO_IOMAP=all for the backslash in the path.
         [Fact]
         public void AReadOnlyFileIsWorkedOnThroughACopyInTheInstalledFolder()
         {

@@ -8,7 +8,6 @@ namespace GalveFen.Tests
 {
     public class EdsDatabaseAccessTests : EdsTestBase
     {
-        // Job 12
         [Fact]
         public void Open_ByPathOrFromTheRegistry_AndAMissingFileAnswersDBFileNotExisted()
         {
@@ -48,7 +47,6 @@ namespace GalveFen.Tests
             }
         }
 
-        // Job 13
         [Fact]
         public void GetEDSInfo_ReturnsTheArraysAndTheNullFlags()
         {
@@ -84,7 +82,6 @@ namespace GalveFen.Tests
             }
         }
 
-        // Job 14
         [Fact]
         public void QueryEDSInfo_EnumeratesInBatchesAndTrimsTheLast()
         {
@@ -155,7 +152,6 @@ namespace GalveFen.Tests
             }
         }
 
-        // Job 15
         [Fact]
         public void IsASAKeyExist_TellsAKnownKeyFromAnUnknownOne()
         {
@@ -170,7 +166,6 @@ namespace GalveFen.Tests
             }
         }
 
-        // Job 19
         [Fact]
         public void LicenseCode_IsAChallengeAndAWrongAnswerChangesNothing()
         {

@@ -17,7 +17,6 @@ namespace GalveFen.Tests
             }
         }
 
-        // Job 1
         [Fact]
         public void SetDBFile_RefusesEveryCallUntilAnExistingFileIsSet()
         {
@@ -46,7 +45,6 @@ namespace GalveFen.Tests
             }
         }
 
-        // Job 2
         [Fact]
         public void RegisterEDSInfo_InsertsANewKeyAndUpdatesAnExistingOne()
         {
@@ -171,7 +169,6 @@ namespace GalveFen.Tests
             Assert.True(read(Key1).EDSBasicInfo.IsFileVersionNull);
         }
 
-        // Job 3
         [Fact]
         public void RegisterMultiEDSInfos_StoresEachAndReportsABadKey()
         {
@@ -186,7 +183,6 @@ namespace GalveFen.Tests
             Assert.NotNull(read(Key3));
         }
 
-        // Job 4
         [Fact]
         public void UnregisterEDSInfo_RemovesAKnownKeyOnly()
         {
@@ -200,7 +196,6 @@ namespace GalveFen.Tests
             Assert.Null(read(Key1));
         }
 
-        // Jobs 5 and 18
         [Fact]
         public void ExternalIDs_AreInsertedUpdatedByNameAndRemoved()
         {
@@ -226,7 +221,6 @@ namespace GalveFen.Tests
             }
         }
 
-        // Jobs 6 and 18
         [Fact]
         public void ClassMappings_AreInsertedUpdatedByNameAndRemoved()
         {
@@ -247,7 +241,6 @@ namespace GalveFen.Tests
             }
         }
 
-        // Jobs 7 and 16
         [Fact]
         public void LocalizedProductNames_AreUpsertedPerLanguageAndRemoved()
         {
@@ -271,7 +264,6 @@ namespace GalveFen.Tests
             }
         }
 
-        // Jobs 8 and 17
         [Fact]
         public void AddVendorName_AddsRenamesAndKeepsUnchangedOrPredefinedNames()
         {
@@ -301,7 +293,6 @@ namespace GalveFen.Tests
             }
         }
 
-        // Jobs 9 and 17
         [Fact]
         public void ProductTypeStrings_AreKeptApartForPublicAndVendorSpecificTypes()
         {
@@ -352,7 +343,6 @@ namespace GalveFen.Tests
             }
         }
 
-        // Job 10
         [Fact]
         public void SetDBVersion_KeepsOneVersionRow()
         {
@@ -370,7 +360,6 @@ namespace GalveFen.Tests
             Assert.Equal(new DateTime(2025, 11, 25, 17, 18, 19), version.Datetime);
         }
 
-        // Job 11
         [Fact]
         public void CommitEDSChanges_ShowsWritesToReadersAndDisposeDiscardsTheRest()
         {
